@@ -55,6 +55,12 @@ namespace APMCaller
 
         private TLSOwner* m_pLSOwner;
 
+        public TfrmDoCaller(TLSOwner* pLSOwner, TLSStringList* pLSArgList)
+        {
+            m_pLSOwner = pLSOwner;
+            m_pLSArgList = pLSArgList;
+        }
+
         private void InitializeComponent()
         {
             ComponentResourceManager resources = new ComponentResourceManager(typeof(TfrmDoCaller));
@@ -90,6 +96,25 @@ namespace APMCaller
             if (!OnMsgApp(m))
             {
                 base.WndProc(ref m);
+            }
+        }
+
+        private bool OnMsgApp(Message m)
+        {
+            bool r = false;
+            if (m.Msg == 0x8000)
+            {
+                r = true;
+                tmrClose.Start();
+            }
+            return r;
+        }
+
+        private void itn()
+        {
+            if (components != null)
+            {
+                components.Dispose();
             }
         }
 

@@ -1,0 +1,32 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace APMCaller
+{
+    internal static unsafe class Program
+    {
+        [STAThread]
+        private static void Main(string[] args)
+        {
+            TLSOwner* pLSOwner = (TLSOwner*)Module1.icm((uint)sizeof(TLSOwner));
+            *pLSOwner = new TLSOwner();
+            Module1.icn(pLSOwner);
+            sbyte** ppArgs = stackalloc sbyte*[args.Length];
+            for (int i = 0; i < args.Length; i++)
+            {
+                ppArgs[i] = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(args[i]);
+            }
+            TLSStringList lsArgList = new TLSStringList();
+            lsArgList.iCount = args.Length;
+            lsArgList.ppStrings = ppArgs;
+            TfrmDoCaller frm = new TfrmDoCaller(pLSOwner, &lsArgList);
+            if (!frm.LSInitializeComponent())
+            {
+                return;
+            }
+            Application.Run(frm);
+            Module1.ico(pLSOwner);
+        }
+    }
+}
