@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using Xunit;
 
 namespace APMCaller.Tests
@@ -45,6 +46,23 @@ namespace APMCaller.Tests
             frm.Close();
             Assert.Equal(1, pLSOwner->btnExecuted);
             Assert.Equal(0, pLSOwner->btnInitialAbort);
+            Module1.ico(pLSOwner);
+        }
+
+        [Fact]
+        public void FilterTakesShowNormalAndHoldsOwner()
+        {
+            TLSOwner* pLSOwner = NewOwner();
+            TfrmDoCaller frm = new TfrmDoCaller(pLSOwner, null);
+            Assert.True(frm.LSInitializeComponent());
+            LSPreMessage pLSPreMessage = new LSPreMessage(pLSOwner, frm);
+            Assert.Equal(2, pLSOwner->iRefCount);
+            Message m = Message.Create(frm.Handle, 2035, IntPtr.Zero, IntPtr.Zero);
+            Assert.True(pLSPreMessage.PreFilterMessage(ref m));
+            m.Msg = 2036;
+            Assert.False(pLSPreMessage.PreFilterMessage(ref m));
+            pLSPreMessage.Dispose();
+            Assert.Equal(1, pLSOwner->iRefCount);
             Module1.ico(pLSOwner);
         }
 

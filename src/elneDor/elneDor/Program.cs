@@ -25,7 +25,12 @@ namespace APMCaller
             {
                 return;
             }
-            Application.Run(frm);
+            using (LSPreMessage pLSPreMessage = new LSPreMessage(pLSOwner, frm))
+            {
+                Application.AddMessageFilter(pLSPreMessage);
+                Application.Run(frm);
+                Application.RemoveMessageFilter(pLSPreMessage);
+            }
             Module1.ico(pLSOwner);
         }
     }
