@@ -11,9 +11,9 @@ namespace APMCaller.Tests
     {
         private static TLSOwner* NewOwner()
         {
-            TLSOwner* pLSOwner = (TLSOwner*)Module1.icm((uint)sizeof(TLSOwner));
+            TLSOwner* pLSOwner = (TLSOwner*)Module1.malloc((uint)sizeof(TLSOwner));
             *pLSOwner = new TLSOwner();
-            Module1.icn(pLSOwner);
+            Module1.LSOwnerAddRef(pLSOwner);
             return pLSOwner;
         }
 
@@ -46,7 +46,7 @@ namespace APMCaller.Tests
             frm.Close();
             Assert.Equal(1, pLSOwner->btnExecuted);
             Assert.Equal(0, pLSOwner->btnInitialAbort);
-            Module1.ico(pLSOwner);
+            Module1.LSOwnerRelease(pLSOwner);
         }
 
         [Fact]
@@ -63,7 +63,7 @@ namespace APMCaller.Tests
             Assert.False(pLSPreMessage.PreFilterMessage(ref m));
             pLSPreMessage.Dispose();
             Assert.Equal(1, pLSOwner->iRefCount);
-            Module1.ico(pLSOwner);
+            Module1.LSOwnerRelease(pLSOwner);
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace APMCaller
             m_pLSOwner = pLSOwner;
             if (m_pLSOwner != null)
             {
-                Module1.icn(m_pLSOwner);
+                Module1.LSOwnerAddRef(m_pLSOwner);
             }
             m_pOwner = pOwner;
         }
@@ -23,7 +23,7 @@ namespace APMCaller
         {
             if (m_pLSOwner != null)
             {
-                Module1.ico(m_pLSOwner);
+                Module1.LSOwnerRelease(m_pLSOwner);
             }
             m_pLSOwner = null;
         }

@@ -48,12 +48,12 @@ namespace APMCaller
 
     public static unsafe partial class Module1
     {
-        public static void* icm(uint dwSize)
+        public static void* malloc(uint dwSize)
         {
             return (void*)Marshal.AllocHGlobal((int)dwSize);
         }
 
-        public static void idi(void* p)
+        public static void free(void* p)
         {
             Marshal.FreeHGlobal((System.IntPtr)p);
         }
@@ -79,17 +79,17 @@ namespace APMCaller
             return pDest;
         }
 
-        public static void icn(TLSOwner* pLSOwner)
+        public static void LSOwnerAddRef(TLSOwner* pLSOwner)
         {
             pLSOwner->iRefCount++;
         }
 
-        public static void ico(TLSOwner* pLSOwner)
+        public static void LSOwnerRelease(TLSOwner* pLSOwner)
         {
             pLSOwner->iRefCount--;
             if (pLSOwner->iRefCount == 0)
             {
-                idi(pLSOwner);
+                free(pLSOwner);
             }
         }
     }

@@ -9,9 +9,9 @@ namespace APMCaller
         [STAThread]
         private static void Main(string[] args)
         {
-            TLSOwner* pLSOwner = (TLSOwner*)Module1.icm((uint)sizeof(TLSOwner));
+            TLSOwner* pLSOwner = (TLSOwner*)Module1.malloc((uint)sizeof(TLSOwner));
             *pLSOwner = new TLSOwner();
-            Module1.icn(pLSOwner);
+            Module1.LSOwnerAddRef(pLSOwner);
             sbyte** ppArgs = stackalloc sbyte*[args.Length];
             for (int i = 0; i < args.Length; i++)
             {
@@ -31,7 +31,7 @@ namespace APMCaller
                 Application.Run(frm);
                 Application.RemoveMessageFilter(pLSPreMessage);
             }
-            Module1.ico(pLSOwner);
+            Module1.LSOwnerRelease(pLSOwner);
         }
     }
 }

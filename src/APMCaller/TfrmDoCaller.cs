@@ -110,7 +110,7 @@ namespace APMCaller
             return r;
         }
 
-        private void itn()
+        private void DisposeComponents()
         {
             if (components != null)
             {
@@ -135,7 +135,7 @@ namespace APMCaller
             }
             else
             {
-                str = (sbyte*)Module1.icm(Module1.strlen(pStr) + 1u);
+                str = (sbyte*)Module1.malloc(Module1.strlen(pStr) + 1u);
                 if (str != null)
                 {
                     Module1.strcpy(str, pStr);
@@ -146,7 +146,7 @@ namespace APMCaller
                     r = new string(str);
                     if (str != null)
                     {
-                        Module1.idi(str);
+                        Module1.free(str);
                     }
                     str = null;
                 }
@@ -277,7 +277,7 @@ namespace APMCaller
             {
                 try
                 {
-                    itn();
+                    DisposeComponents();
                 }
                 finally
                 {
