@@ -71,9 +71,9 @@ namespace APMCaller.Tests
         {
             TfrmDoCaller frm = new TfrmDoCaller(null, null);
             IntPtr psz = Marshal.StringToHGlobalAnsi("abcdef");
-            Assert.Equal("abc", frm.LSSetTextWithLen((sbyte*)(void*)psz, 3));
-            Assert.Equal("abcdef", frm.LSSetTextWithLen((sbyte*)(void*)psz, 10));
-            Assert.Null(frm.LSSetTextWithLen((sbyte*)(void*)psz, 0));
+            Assert.Equal("abc", frm.LSSetTextWithLen((sbyte*)psz, 3));
+            Assert.Equal("abcdef", frm.LSSetTextWithLen((sbyte*)psz, 10));
+            Assert.Null(frm.LSSetTextWithLen((sbyte*)psz, 0));
             Assert.Null(frm.LSSetTextWithLen((sbyte*)null, 3));
             Marshal.FreeHGlobal(psz);
             Assert.Equal("abc", frm.LSSetTextWithLen("abcdef", 3));

@@ -15,7 +15,7 @@ namespace APMCaller
             sbyte** ppArgs = stackalloc sbyte*[args.Length];
             for (int i = 0; i < args.Length; i++)
             {
-                ppArgs[i] = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(args[i]);
+                ppArgs[i] = (sbyte*)Marshal.StringToHGlobalAnsi(args[i]);
             }
             TLSStringList lsArgList = new TLSStringList();
             lsArgList.iCount = args.Length;

@@ -126,16 +126,10 @@ namespace APMCaller
 
         public unsafe string LSSetTextWithLen(sbyte* pStr, int iMaxLen)
         {
-            sbyte* str = null;
             string r = null;
-            string result;
-            if (pStr == null || iMaxLen == 0)
+            if (pStr != null && iMaxLen != 0)
             {
-                result = r;
-            }
-            else
-            {
-                str = (sbyte*)Module1.malloc(Module1.strlen(pStr) + 1u);
+                sbyte* str = (sbyte*)Module1.malloc(Module1.strlen(pStr) + 1u);
                 if (str != null)
                 {
                     Module1.strcpy(str, pStr);
@@ -144,29 +138,18 @@ namespace APMCaller
                         str[iMaxLen] = 0;
                     }
                     r = new string(str);
-                    if (str != null)
-                    {
-                        Module1.free(str);
-                    }
-                    str = null;
+                    Module1.free(str);
                 }
-                result = r;
             }
-            return result;
+            return r;
         }
 
         public unsafe string LSSetTextWithLen(string pStr, int iMaxLen)
         {
-            sbyte* psz = null;
             string r = null;
-            string result;
-            if (pStr == null || iMaxLen == 0)
+            if (pStr != null && iMaxLen != 0)
             {
-                result = r;
-            }
-            else
-            {
-                psz = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(pStr);
+                sbyte* psz = (sbyte*)Marshal.StringToHGlobalAnsi(pStr);
                 if (psz != null)
                 {
                     if ((int)Module1.strlen(psz) > iMaxLen)
@@ -176,10 +159,8 @@ namespace APMCaller
                     r = new string(psz);
                 }
                 Marshal.FreeHGlobal((IntPtr)psz);
-                psz = null;
-                result = r;
             }
-            return result;
+            return r;
         }
 
         [HandleProcessCorruptedStateExceptions]
@@ -237,17 +218,15 @@ namespace APMCaller
         {
             tmrStartUp.Enabled = false;
             Visible = false;
-            bool r;
             bool iIsTray;
             uint dwFlag;
-            r = true;
             iIsTray = true;
             dwFlag = 1u;
             if (m_pLSOwner != null)
             {
                 m_pLSOwner->hWndTrigger = (int)Handle.ToPointer();
             }
-            r = Module1.isa(m_pLSOwner, (HWND__*)Handle.ToPointer(), m_pLSArgList, dwFlag, m_bRegAccessAdm, iIsTray, 0, 0, 0, 0, 0);
+            Module1.isa(m_pLSOwner, (HWND__*)Handle.ToPointer(), m_pLSArgList, dwFlag, m_bRegAccessAdm, iIsTray, 0, 0, 0, 0, 0);
         }
 
         private void tmrClose_Tick(object sender, EventArgs e)
